@@ -150,13 +150,15 @@ namespace EvreVia
             try
             {
 
-                XmlTextWriter xw = new XmlTextWriter(path, null);
-                xw.Formatting = Formatting.Indented;
-                xw.Indentation = 1;
-                xw.IndentChar = '\t';
-                mXmlDoc.Save(xw);
-                xw.Flush();
-                xw.Close();
+                using (XmlTextWriter xw = new XmlTextWriter(path, null))
+                {
+                    xw.Formatting = Formatting.Indented;
+                    xw.Indentation = 1;
+                    xw.IndentChar = '\t';
+                    mXmlDoc.Save(xw);
+                    xw.Flush();
+                    xw.Close();
+                }
             }
             catch (Exception e)
             {
@@ -644,6 +646,11 @@ namespace EvreVia
             if (null != mCurNode)
             {
                 XmlNode parent = mCurNode.ParentNode;
+                if (mXmlDoc == parent)
+                {
+                    // 上の方はいじれません
+                    return false;
+                }
                 if (null != parent)
                 {
                     parent.AppendChild(node);

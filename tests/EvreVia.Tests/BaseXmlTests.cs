@@ -44,6 +44,7 @@ namespace EvreVia.Tests
             Assert.True(xml.CreateNew("root"));
             Assert.False(xml.AddNode("top"));
             Assert.True(xml.FindNode());
+            Assert.False(xml.AddNode("second"));
             Assert.True(xml.IntoNode());
             Assert.True(xml.AddNode("a"));
             Assert.True(xml.AddNode("b", "text"));

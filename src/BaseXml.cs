@@ -523,16 +523,16 @@ namespace EvreVia
             return parentNode;
         }
 
-        private XmlNode Atom_FindNode(XmlNode paranNode, XmlNode node, string path)
+        private XmlNode Atom_FindNode(XmlNode parentNode, XmlNode node, string name)
         {
             if (null != node)
             {
                 node = node.NextSibling;
             }
             // 初期化
-            else if (null != paranNode)
+            else if (null != parentNode)
             {
-                XmlNodeList childList = paranNode.ChildNodes;
+                XmlNodeList childList = parentNode.ChildNodes;
                 if (null != childList && 0 < childList.Count)
                 {
                     node = childList[0];
@@ -543,14 +543,14 @@ namespace EvreVia
                 node = mXmlDoc.DocumentElement;
             }
 
-            if (string.IsNullOrEmpty(path))
+            if (string.IsNullOrEmpty(name))
             {
                 return node;
             }
 
             while (null != node)
             {
-                if (node.Name == path)
+                if (node.Name == name)
                 {
                     return node;
                 }

@@ -131,8 +131,7 @@ namespace EvreVia
 
             mXmlDoc.Save(ms);
 
-            byte[] ret = ms.ToArray();
-            return ret;
+            return ms.ToArray();
         }
 
         ///
@@ -352,7 +351,7 @@ namespace EvreVia
         {
             if (null != mCurParentNode)
             {
-                Atom_SetNode((Atom_GetParentNode(mCurParentNode)), mCurParentNode, mCurNode);
+                Atom_SetNode(Atom_GetParentNode(mCurParentNode), mCurParentNode, mCurNode);
                 return true;
             }
             else if (null != mCurNode)
@@ -640,8 +639,7 @@ namespace EvreVia
                 return false;
 
             XmlElement node = mXmlDoc.CreateElement(name);
-            XmlNode data2 = mXmlDoc.CreateTextNode(data);
-            node.AppendChild(data2);
+            node.AppendChild(mXmlDoc.CreateTextNode(data));
 
             if (null != mCurNode)
             {
